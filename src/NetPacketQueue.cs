@@ -1,0 +1,128 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class NetPacketQueue
+{
+	private List<NetPacket> packets = new List<NetPacket>(64);
+
+	private object syncRoot = new object();
+
+	public void Clear()
+	{
+		object obj = this.syncRoot;
+		lock (obj)
+		{
+			this.packets.Clear();
+		}
+	}
+
+	public int Count()
+	{
+		int count;
+		object obj = this.syncRoot;
+		lock (obj)
+		{
+			count = this.packets.Count;
+		}
+		return count;
+	}
+
+	public NetPacket Dequeue()
+	{
+		NetPacket result = null;
+		object obj = this.syncRoot;
+		lock (obj)
+		{
+			if (this.packets.Count > 0)
+			{
+				result = this.packets[0];
+				this.packets.Remove(result);
+			}
+		}
+		return result;
+	}
+
+	public NetPacket Dequeue(uint channal)
+	{
+		NetPacket netPacket = null;
+		object obj = this.syncRoot;
+		lock (obj)
+		{
+			netPacket = this.packets.Find((NetPacket candidate) => candidate.channel == channal);
+			if (netPacket != null)
+			{
+				this.packets.Remove(netPacket);
+			}
+		}
+		return netPacket;
+	}
+
+	public NetPacket Dequeue(uint channal, uint msgid)
+	{
+		NetPacket netPacket = null;
+		object obj = this.syncRoot;
+		lock (obj)
+		{
+			netPacket = this.packets.Find((NetPacket candidate) => candidate.channel == channal && candidate.msgId == msgid);
+			if (netPacket != null)
+			{
+				this.packets.Remove(netPacket);
+			}
+		}
+		return netPacket;
+	}
+
+	public NetPacket Dequeue(uint channal, uint[] msgids)
+	{
+		NetPacket result = null;
+		object obj = this.syncRoot;
+		lock (obj)
+		{
+			for (int i = 0; i < this.packets.Count; i++)
+			{
+				NetPacket netPacket = this.packets[i];
+				if (netPacket.channel == channal)
+				{
+					for (int j = 0; j < msgids.Length; j++)
+					{
+						if (msgids[j] == netPacket.msgId)
+						{
+							result = netPacket;
+							break;
+						}
+					}
+					if (result != null)
+					{
+						this.packets.RemoveAt(i);
+						break;
+					}
+				}
+			}
+		}
+		return result;
+	}
+
+	public NetPacket Dequeue(float time)
+	{
+		NetPacket netPacket = null;
+		object obj = this.syncRoot;
+		lock (obj)
+		{
+			netPacket = this.packets.Find((NetPacket candidate) => candidate.time < time);
+			if (netPacket != null)
+			{
+				this.packets.Remove(netPacket);
+			}
+		}
+		return netPacket;
+	}
+
+	public void Enqueue(NetPacket packet)
+	{
+		object obj = this.syncRoot;
+		lock (obj)
+		{
+			this.packets.Add(packet);
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using System.Net.Sockets;
+
+public class SocketAsyncEventArgsData : SocketAsyncEventArgs
+{
+    public BaseTcpClient client;
+}
