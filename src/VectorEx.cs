@@ -128,7 +128,7 @@ public static class VectorEx
         {
             return false;
         }
-        float a = Yaw(WorldToLocalPoint(point, yaw, from));
+        float a = Yaw(WorldToLocalPoint(from, yaw, point));
         float anglec_half = (anglec / 2f);
         if (-anglec_half < a && a < anglec_half)
         {
