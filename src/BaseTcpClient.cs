@@ -78,7 +78,7 @@ public abstract class BaseTcpClient
             socketAsyncEventArgsData.RemoteEndPoint = m_epoint;
 			socketAsyncEventArgsData.client = this;
 			socketAsyncEventArgsData.Completed += new System.EventHandler<SocketAsyncEventArgs>(BaseTcpClient.OnConnectCompleted);
-			this.socket.ConnectAsync(socketAsyncEventArgsData);
+			if (!this.socket.ConnectAsync(socketAsyncEventArgsData)) BaseTcpClient.OnConnectCompleted(this.socket, socketAsyncEventArgsData);
 		}
 		catch (System.Exception ex)
 		{
@@ -172,7 +172,7 @@ public abstract class BaseTcpClient
 				this.sendArgs.Completed += new System.EventHandler<SocketAsyncEventArgs>(BaseTcpClient.OnSendCompleted);
 			}
 			this.sendArgs.SetBuffer(this.currentSend.data, this.currentSend.offset, this.currentSend.length - this.currentSend.offset);
-			this.socket.SendAsync(this.sendArgs);
+			if (!this.socket.SendAsync(this.sendArgs)) BaseTcpClient.OnSendCompleted(this.socket, this.sendArgs);
 		}
 		catch (System.Exception ex)
 		{
@@ -196,7 +196,7 @@ public abstract class BaseTcpClient
 			this.receiveArgs.Completed += new System.EventHandler<SocketAsyncEventArgs>(BaseTcpClient.OnReceiveCompleted);
 			this.receiveArgs.SetBuffer(this.receiveBuffer, 0, 4096);
 		}
-		this.socket.ReceiveAsync(this.receiveArgs);
+		if (!this.socket.ReceiveAsync(this.receiveArgs)) BaseTcpClient.OnReceiveCompleted(this.socket, this.receiveArgs);
 	}
 
 	public void Send(byte[] data, int length)
