@@ -87,8 +87,8 @@ public class GameServer : IDisposable
         return data;
     }
 
-    // sends a packet to every client, encrypted with the key that client was given
-    public void Broadcast(byte[] packet)
+    // sends a packet to every client, encrypted with the key that client was given; returns their number
+    public int Broadcast(byte[] packet)
     {
         lock (clients)
         {
@@ -104,15 +104,16 @@ public class GameServer : IDisposable
                 {
                 }
             }
+            return clients.Count;
         }
     }
 
-    public void SendState(string line)
+    public int SendState(string line)
     {
         int space = line.IndexOf(' ');
         PlayerState state = JsonSerializer.Deserialize<PlayerState>(line.Substring(space + 1), new JsonSerializerOptions { IncludeFields = true });
         NetPacket packet = new NetPacket { channel = uint.Parse(line.Substring(0, space)), message = state };
-        Broadcast(packet.Encode<PlayerState>().ToArray());
+        return Broadcast(packet.Encode<PlayerState>().ToArray());
     }
 
     public void Dispose()
@@ -133,7 +134,7 @@ public class GameServer : IDisposable
         {
             try
             {
-                server.SendState(line);
+                Console.WriteLine("sent to " + server.SendState(line) + " client(s)");
             }
             catch (Exception e)
             {

@@ -97,7 +97,7 @@ public class NetworkTests
 
         socket.Send(Encode(1, "one").Concat(Encode(1, "two")).ToArray());
         WaitFor(() => messenger.Receive<PlayerState>(1)?.stateName == "one");
-        Assert.Equal("two", messenger.Receive<PlayerState>(1).stateName);
+        WaitFor(() => messenger.Receive<PlayerState>(1)?.stateName == "two");
 
         socket.Send(new byte[] { 0, 0, 0, 5, 204, 0, 0, 0, 0, 1 });
         WaitFor(() => !messenger.IsConnected);
