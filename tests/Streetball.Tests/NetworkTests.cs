@@ -11,7 +11,7 @@ using Xunit;
 
 public class NetworkTests
 {
-    public static void WaitFor(Func<bool> condition)
+    internal static void WaitFor(Func<bool> condition)
     {
         for (int i = 0; !condition(); i++)
         {
