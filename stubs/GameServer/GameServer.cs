@@ -62,11 +62,10 @@ public class GameServer : IDisposable
             while (true)
             {
                 byte[] head = Read(stream, 4);
-                byte[] body = Read(stream, IPAddress.NetworkToHostOrder(NetUtil.BytesToInt(head, 0)));
-                NetUtil.DecryptBytes(client.clientKey * 16807 + 13, body, 0, body.Length);
-                byte[] packet = new byte[4 + body.Length];
+                byte[] packet = new byte[4 + IPAddress.NetworkToHostOrder(NetUtil.BytesToInt(head, 0))];
                 head.CopyTo(packet, 0);
-                body.CopyTo(packet, 4);
+                stream.ReadExactly(packet, 4, packet.Length - 4);
+                NetUtil.DecryptBytes(client.clientKey * 16807 + 13, packet, 4, packet.Length - 4);
                 Broadcast(packet);
             }
         }
