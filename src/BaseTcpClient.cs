@@ -61,6 +61,8 @@ public abstract class BaseTcpClient
 			{
 				this.socket.Close();
 			}
+			this.sendArgs = null;
+			this.receiveArgs = null;
             this.ResolveEndPoint();
 			if (!this.m_ipv6)
 			{
@@ -103,8 +105,11 @@ public abstract class BaseTcpClient
 			{
 				this.socket.Close();
 				this.socket = null;
-				this.isSending = false;
-				this.sendQueue.Clear();
+				lock (this.sendLock)
+				{
+					this.isSending = false;
+					this.sendQueue.Clear();
+				}
 				this.OnClose();
 			}
 		}
@@ -266,6 +271,10 @@ public abstract class BaseTcpClient
 					socketAsyncEventArgsData.client.DataReceived(e.Buffer, e.BytesTransferred);
 					socketAsyncEventArgsData.client.BeginReceive();
 				}
+				else
+				{
+					BaseTcpClient.ShutdownSocket(e);
+				}
 			}
 		}
 		catch (System.Exception ex)
@@ -285,6 +294,11 @@ public abstract class BaseTcpClient
 			{
 				socketAsyncEventArgsData.client.BeginReceive();
 			}
+		}
+		else
+		{
+			(e as SocketAsyncEventArgsData).client.ExceptionOccurred("Connect error " + e.SocketError);
+			BaseTcpClient.ShutdownSocket(e);
 		}
 	}
 
@@ -307,6 +321,15 @@ public abstract class BaseTcpClient
 					socket.Close();
 				}
 			}
+		}
+		BaseTcpClient client = (args as SocketAsyncEventArgsData).client;
+		if (client.socket == socket)
+		{
+			client.Close();
+		}
+		else
+		{
+			socket.Close();
 		}
 	}
 

@@ -27,8 +27,8 @@ public class NetPacket
         this.checksum = binaryReader.ReadByte();
         if (b2 == HeadByte && this.checksum == b)
         {
-            this.msgId = (uint)IPAddress.NetworkToHostOrder(binaryReader.ReadInt16());
-            this.channel = (uint)IPAddress.NetworkToHostOrder(binaryReader.ReadInt16());
+            this.msgId = (uint)(ushort)IPAddress.NetworkToHostOrder(binaryReader.ReadInt16());
+            this.channel = (uint)(ushort)IPAddress.NetworkToHostOrder(binaryReader.ReadInt16());
             try
             {
                 this.message = Serializer.Deserialize<T>(memoryStream);

@@ -51,6 +51,9 @@ public abstract class NetPacketClient<T> : BaseTcpClient
             this.needEncrypt = ((int)this.serverKey != 0);
 			this.bufferedLength = 0;
 			this.shakeHands = true;
+			byte[] rest = new byte[num - 4];
+			System.Buffer.BlockCopy(this.packetBuffer, 4, rest, 0, rest.Length);
+			this.DataReceived(rest, rest.Length);
 		}
 		else
 		{
@@ -80,7 +83,9 @@ public abstract class NetPacketClient<T> : BaseTcpClient
 				if (!netPacket.Decode<T>(this.packetBuffer, num2 + 4, num3))
 				{
 					Debug.Log("[NetPacketClient DataReceived] NetPacket Decode Error!");
-					return;
+					num2 += num3 + 4;
+					num -= num3 + 4;
+					continue;
 				}
 				netPacket.time = NetPacketClient<T>.Now();
 				if (!this.PacketReceived(netPacket))
@@ -138,6 +143,7 @@ public abstract class NetPacketClient<T> : BaseTcpClient
 	public void ShakeHands()
 	{
 		this.shakeHands = false;
+		this.bufferedLength = 0;
 		byte[] array = new byte[4];
 		this.serverKey = 0;
         this.clientKey = (int)(NetPacketClient<T>.Now() * 1000);

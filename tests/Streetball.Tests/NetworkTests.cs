@@ -104,6 +104,48 @@ public class NetworkTests
         listener.Stop();
     }
 
+    class ClosingMessenger : Messenger
+    {
+        public int closes;
+
+        protected override void OnClose()
+        {
+            closes++;
+            base.OnClose();
+        }
+    }
+
+    [Fact]
+    public void ClientClosesWhenTheConnectionEndsAndConnectsAgain()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var messenger = new ClosingMessenger();
+        messenger.SetEndPoint("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+        messenger.Subscribe(1);
+        for (int i = 1; i <= 2; i++)
+        {
+            messenger.BeginConnect();
+            using var socket = listener.AcceptSocket();
+            WaitFor(() => messenger.IsConnected);
+            messenger.ShakeHands();
+            Assert.Equal(4, socket.Receive(new byte[4]));
+            // the key, a packet and half of one in one read; the half is lost with the connection
+            socket.Send(new byte[4].Concat(Encode(1, "first")).Concat(Encode(1, "half").Take(7)).ToArray());
+            WaitFor(() => messenger.Receive<PlayerState>(1)?.stateName == "first");
+            if (i == 2)
+            {
+                socket.LingerState = new LingerOption(true, 0);
+            }
+            socket.Close();
+            WaitFor(() => messenger.closes == i);
+            Assert.False(messenger.IsConnected);
+        }
+        listener.Stop();
+        messenger.BeginConnect();
+        WaitFor(() => messenger.closes == 3);
+    }
+
     [Fact]
     public void QueueTakesByChannelMsgIdAndTime()
     {
