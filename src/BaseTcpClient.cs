@@ -24,7 +24,7 @@ public abstract class BaseTcpClient
 
 	protected IPEndPoint m_epoint;
 
-	private byte[] receiveBuffer = new byte[4096];
+	private byte[] receiveBuffer = new byte[ReceiveChunkSize];
 
 	private System.Collections.Generic.List<BaseTcpClient.SendStateObject> sendQueue = new System.Collections.Generic.List<BaseTcpClient.SendStateObject>();
 
@@ -54,7 +54,6 @@ public abstract class BaseTcpClient
 
 	public bool BeginConnect()
 	{
-		bool result;
 		try
 		{
 			if (this.socket != null)
@@ -72,8 +71,8 @@ public abstract class BaseTcpClient
 			{
 				this.socket = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
 			}
-			this.socket.SendBufferSize = 20480;
-			this.socket.ReceiveBufferSize = 40960;
+			this.socket.SendBufferSize = SendBufferSize;
+			this.socket.ReceiveBufferSize = ReceiveBufferSize;
 			this.socket.NoDelay = true;
 			SocketAsyncEventArgsData socketAsyncEventArgsData = new SocketAsyncEventArgsData();
             socketAsyncEventArgsData.UserToken = this.socket;
@@ -86,11 +85,9 @@ public abstract class BaseTcpClient
 		{
 			this.ExceptionOccurred("StartConnect error" + ex.ToString());
 			this.Close();
-			result = false;
-			return result;
+			return false;
 		}
-		result = true;
-		return result;
+		return true;
 	}
 
     protected abstract void ExceptionOccurred(string message);
@@ -123,7 +120,7 @@ public abstract class BaseTcpClient
 		this.m_ipv6 = false;
 		string address;
 		IPV6Help.GetIPType(this.host, this.port, out address, out this.m_ipv6);
-        m_epoint = new IPEndPoint(IPAddress.Parse(address), (int)this.port);
+        m_epoint = new IPEndPoint(IPAddress.Parse(address), this.port);
 	}
 
 	private void OnDataSent(int bytesSent)
@@ -134,8 +131,7 @@ public abstract class BaseTcpClient
 			{
 				if (bytesSent >= this.currentSend.length - this.currentSend.offset)
 				{
-					object obj = this.sendLock;
-					lock (obj)
+					lock (this.sendLock)
 					{
 						if (this.sendQueue.Count <= 0)
 						{
@@ -199,7 +195,7 @@ public abstract class BaseTcpClient
 			this.receiveArgs.RemoteEndPoint = m_epoint;
 			this.receiveArgs.client = this;
 			this.receiveArgs.Completed += new System.EventHandler<SocketAsyncEventArgs>(BaseTcpClient.OnReceiveCompleted);
-			this.receiveArgs.SetBuffer(this.receiveBuffer, 0, 4096);
+			this.receiveArgs.SetBuffer(this.receiveBuffer, 0, ReceiveChunkSize);
 		}
 		if (!this.socket.ReceiveAsync(this.receiveArgs)) BaseTcpClient.OnReceiveCompleted(this.socket, this.receiveArgs);
 	}
@@ -214,8 +210,7 @@ public abstract class BaseTcpClient
 		sendStateObject.data = data;
 		sendStateObject.length = length;
 		sendStateObject.offset = 0;
-		object obj = this.sendLock;
-		lock (obj)
+		lock (this.sendLock)
 		{
 			if (!this.isSending)
 			{
@@ -229,10 +224,10 @@ public abstract class BaseTcpClient
 		}
 	}
 
-	public void SetEndPoint(string ip_, int port_)
+	public void SetEndPoint(string host, int port)
 	{
-		this.host = ip_;
-		this.port = port_;
+		this.host = host;
+		this.port = port;
 	}
 
 	private static void OnSendCompleted(object sender, SocketAsyncEventArgs e)
