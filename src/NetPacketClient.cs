@@ -31,10 +31,10 @@ public abstract class NetPacketClient<T> : BaseTcpClient
 		{
 			return;
 		}
-		int num = this.bufferedLength + length;
-		if (this.packetBuffer.Length < num)
+		int remaining = this.bufferedLength + length;
+		if (this.packetBuffer.Length < remaining)
 		{
-			byte[] array = new byte[num * 2];
+			byte[] array = new byte[remaining * 2];
 			System.Buffer.BlockCopy(this.packetBuffer, 0, array, 0, this.bufferedLength);
 			this.packetBuffer = array;
 		}
@@ -48,43 +48,43 @@ public abstract class NetPacketClient<T> : BaseTcpClient
 			}
 			Debug.Log("shakeHands success");
 			this.serverKey = IPAddress.NetworkToHostOrder(NetUtil.BytesToInt(this.packetBuffer, 0));
-            this.needEncrypt = ((int)this.serverKey != 0);
+            this.needEncrypt = (this.serverKey != 0);
 			this.bufferedLength = 0;
 			this.shakeHands = true;
-			byte[] rest = new byte[num - 4];
+			byte[] rest = new byte[remaining - 4];
 			System.Buffer.BlockCopy(this.packetBuffer, 4, rest, 0, rest.Length);
 			this.DataReceived(rest, rest.Length);
 		}
 		else
 		{
-			int num2 = 0;
-			while (num >= 10)
+			int offset = 0;
+			while (remaining >= 10)
 			{
 				Debug.Log("Received Normal Data");
-				int num3 = NetUtil.BytesToInt(this.packetBuffer, num2);
-				num3 = IPAddress.NetworkToHostOrder(num3);
-				if (num3 < 6)
+				int packetLength = NetUtil.BytesToInt(this.packetBuffer, offset);
+				packetLength = IPAddress.NetworkToHostOrder(packetLength);
+				if (packetLength < 6)
 				{
-					Debug.Log("[NetPacketClient DataReceived] receive invalid packet length = " + num3);
-					this.ExceptionOccurred("receive invalid packet length = " + num3);
+					Debug.Log("[NetPacketClient DataReceived] receive invalid packet length = " + packetLength);
+					this.ExceptionOccurred("receive invalid packet length = " + packetLength);
 					this.Close();
 					return;
 				}
-				if (num3 > num - 4)
+				if (packetLength > remaining - 4)
 				{
 					break;
 				}
 				Debug.Log("Received Normal Data 1");
 				if (this.needEncrypt)
 				{
-					NetUtil.DecryptBytes(this.serverKey * 16807 + 13, this.packetBuffer, num2 + 4, num3);
+					NetUtil.DecryptBytes(this.serverKey * KeyMultiplier + KeyIncrement, this.packetBuffer, offset + 4, packetLength);
 				}
 				NetPacket netPacket = new NetPacket();
-				if (!netPacket.Decode<T>(this.packetBuffer, num2 + 4, num3))
+				if (!netPacket.Decode<T>(this.packetBuffer, offset + 4, packetLength))
 				{
 					Debug.Log("[NetPacketClient DataReceived] NetPacket Decode Error!");
-					num2 += num3 + 4;
-					num -= num3 + 4;
+					offset += packetLength + 4;
+					remaining -= packetLength + 4;
 					continue;
 				}
 				netPacket.time = NetPacketClient<T>.Now();
@@ -95,15 +95,15 @@ public abstract class NetPacketClient<T> : BaseTcpClient
 					this.Close();
 					return;
 				}
-				num3 += 4;
-				num2 += num3;
-				num -= num3;
+				packetLength += 4;
+				offset += packetLength;
+				remaining -= packetLength;
 			}
 			if (this.bufferedLength > 0)
 			{
-				System.Array.Copy(this.packetBuffer, num2, this.packetBuffer, 0, num);
+				System.Array.Copy(this.packetBuffer, offset, this.packetBuffer, 0, remaining);
 			}
-			this.bufferedLength = num;
+			this.bufferedLength = remaining;
 		}
 	}
 
@@ -130,11 +130,10 @@ public abstract class NetPacketClient<T> : BaseTcpClient
 		netPacket.msgId = msgId;
 		netPacket.channel = channel;
 		netPacket.message = message;
-		NetPacket netPacket2 = netPacket;
-		MemoryStream memoryStream = netPacket2.Encode<T>();
+		MemoryStream memoryStream = netPacket.Encode<T>();
 		if (this.needEncrypt)
 		{
-			NetUtil.EncryptBytes(this.clientKey * 16807 + 13, memoryStream.GetBuffer(), 4, (int)(memoryStream.Length - 4L));
+			NetUtil.EncryptBytes(this.clientKey * KeyMultiplier + KeyIncrement, memoryStream.GetBuffer(), 4, (int)(memoryStream.Length - 4L));
 		}
 		Debug.Log(string.Format("[NetPacketClient SendPacket] msgId = {0}, channel = {1}, byte length = {2}", msgId, channel, memoryStream.Length));
 		this.Send(memoryStream.GetBuffer(), (int)memoryStream.Length);
@@ -147,8 +146,8 @@ public abstract class NetPacketClient<T> : BaseTcpClient
 		byte[] array = new byte[4];
 		this.serverKey = 0;
         this.clientKey = (int)(NetPacketClient<T>.Now() * 1000);
-        int host = IPAddress.HostToNetworkOrder((int)this.clientKey);
-		NetUtil.IntToBytes(host, array);
+        int networkKey = IPAddress.HostToNetworkOrder(this.clientKey);
+		NetUtil.IntToBytes(networkKey, array);
 		this.Send(array, 4);
         Debug.Log("[NetPacketClient ShakeHands] Client key sent");
 	}
