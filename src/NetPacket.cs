@@ -20,12 +20,12 @@ public class NetPacket
 
     public bool Decode<T>(byte[] data, int offset, int count)
     {
-        byte b = NetUtil.BCC(data, offset + 2, count - 2);
+        byte bcc = NetUtil.BCC(data, offset + 2, count - 2);
         MemoryStream memoryStream = new MemoryStream(data, offset, count);
         BinaryReader binaryReader = new BinaryReader(memoryStream);
-        byte b2 = binaryReader.ReadByte();
+        byte head = binaryReader.ReadByte();
         this.checksum = binaryReader.ReadByte();
-        if (b2 == HeadByte && this.checksum == b)
+        if (head == HeadByte && this.checksum == bcc)
         {
             this.msgId = (uint)(ushort)IPAddress.NetworkToHostOrder(binaryReader.ReadInt16());
             this.channel = (uint)(ushort)IPAddress.NetworkToHostOrder(binaryReader.ReadInt16());
@@ -41,7 +41,7 @@ public class NetPacket
             memoryStream.Close();
             return true;
         }
-        Debug.LogError("invalid netpacket.bcc error: " + b2 + ", " + this.checksum + ", " + b);
+        Debug.LogError("invalid netpacket.bcc error: " + head + ", " + this.checksum + ", " + bcc);
         memoryStream.Close();
         return false;
     }

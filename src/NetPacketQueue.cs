@@ -9,8 +9,7 @@ public class NetPacketQueue
 
 	public void Clear()
 	{
-		object obj = this.syncRoot;
-		lock (obj)
+		lock (this.syncRoot)
 		{
 			this.packets.Clear();
 		}
@@ -18,20 +17,16 @@ public class NetPacketQueue
 
 	public int Count()
 	{
-		int count;
-		object obj = this.syncRoot;
-		lock (obj)
+		lock (this.syncRoot)
 		{
-			count = this.packets.Count;
+			return this.packets.Count;
 		}
-		return count;
 	}
 
 	public NetPacket Dequeue()
 	{
 		NetPacket result = null;
-		object obj = this.syncRoot;
-		lock (obj)
+		lock (this.syncRoot)
 		{
 			if (this.packets.Count > 0)
 			{
@@ -45,8 +40,7 @@ public class NetPacketQueue
 	public NetPacket Dequeue(uint channal)
 	{
 		NetPacket netPacket = null;
-		object obj = this.syncRoot;
-		lock (obj)
+		lock (this.syncRoot)
 		{
 			netPacket = this.packets.Find((NetPacket candidate) => candidate.channel == channal);
 			if (netPacket != null)
@@ -60,8 +54,7 @@ public class NetPacketQueue
 	public NetPacket Dequeue(uint channal, uint msgid)
 	{
 		NetPacket netPacket = null;
-		object obj = this.syncRoot;
-		lock (obj)
+		lock (this.syncRoot)
 		{
 			netPacket = this.packets.Find((NetPacket candidate) => candidate.channel == channal && candidate.msgId == msgid);
 			if (netPacket != null)
@@ -75,8 +68,7 @@ public class NetPacketQueue
 	public NetPacket Dequeue(uint channal, uint[] msgids)
 	{
 		NetPacket result = null;
-		object obj = this.syncRoot;
-		lock (obj)
+		lock (this.syncRoot)
 		{
 			for (int i = 0; i < this.packets.Count; i++)
 			{
@@ -105,8 +97,7 @@ public class NetPacketQueue
 	public NetPacket Dequeue(float time)
 	{
 		NetPacket netPacket = null;
-		object obj = this.syncRoot;
-		lock (obj)
+		lock (this.syncRoot)
 		{
 			netPacket = this.packets.Find((NetPacket candidate) => candidate.time < time);
 			if (netPacket != null)
@@ -119,8 +110,7 @@ public class NetPacketQueue
 
 	public void Enqueue(NetPacket packet)
 	{
-		object obj = this.syncRoot;
-		lock (obj)
+		lock (this.syncRoot)
 		{
 			this.packets.Add(packet);
 		}
