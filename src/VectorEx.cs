@@ -14,20 +14,19 @@ public static class VectorEx
         }
 
         Vector3 normalized = input.normalized;
-        float num = SignedAngle(Vector3.forward, normalized, Vector3.up);
-        if (num < 0)
+        float angle = SignedAngle(Vector3.forward, normalized, Vector3.up);
+        if (angle < 0)
         {
-            num = 360.0f + num;
+            angle = 360.0f + angle;
         }
 
-        int num2 = 0;
-        if (num > 11.25f && num <= 348.75f)
+        int sector = 0;
+        if (angle > 11.25f && angle <= 348.75f)
         {
-            num2 = ((int)((num - 11.25f) / 22.5f)) + 1;
+            sector = ((int)((angle - 11.25f) / 22.5f)) + 1;
         }
 
-        Vector3 result = FromYaw(num2 * 22.5f).normalized;
-        return result;
+        return FromYaw(sector * 22.5f).normalized;
     }
 
     public static Vector3 Format24Dir(Vector3 input)
@@ -39,20 +38,19 @@ public static class VectorEx
 
         Vector3 normalized = input.normalized;
         //带方向的角度值
-        float num = SignedAngle(Vector3.forward, normalized, Vector3.up);
-        if (num < 0)
+        float angle = SignedAngle(Vector3.forward, normalized, Vector3.up);
+        if (angle < 0)
         {
-            num = 360.0f + num;
+            angle = 360.0f + angle;
         }
 
-        int num2 = 0;
-        if (num > 7.5f && num <= 352.5f)
+        int sector = 0;
+        if (angle > 7.5f && angle <= 352.5f)
         {
-            num2 = ((int)((num - 7.5f) / 15.0f)) + 1;
+            sector = ((int)((angle - 7.5f) / 15.0f)) + 1;
         }
 
-        Vector3 result = FromYaw(num2 * 15) .normalized;
-        return result;
+        return FromYaw(sector * 15).normalized;
     }
 
     public static Vector3 Format8Dir(Vector3 input)
@@ -120,7 +118,7 @@ public static class VectorEx
     /// <summary>
     /// point 是否在扇形范围内
     /// </summary>
-    public static bool PointInArc(Vector3 point, float radius, float anglec, float yaw, Vector3 from)
+    public static bool PointInArc(Vector3 point, float radius, float angle, float yaw, Vector3 from)
     {
         point.y = 0;
         from.y = 0;
@@ -128,9 +126,9 @@ public static class VectorEx
         {
             return false;
         }
-        float a = Yaw(WorldToLocalPoint(from, yaw, point));
-        float anglec_half = (anglec / 2f);
-        if (-anglec_half < a && a < anglec_half)
+        float pointYaw = Yaw(WorldToLocalPoint(from, yaw, point));
+        float halfAngle = angle / 2f;
+        if (-halfAngle < pointYaw && pointYaw < halfAngle)
         {
             return true;
         }
