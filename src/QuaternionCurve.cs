@@ -13,14 +13,12 @@ public class QuaternionCurve
     {
         get
         {
-            Quaternion q = new Quaternion(
+            return new Quaternion(
                 this.x.keys[index].value,
                 this.y.keys[index].value,
                 this.z.keys[index].value,
                 this.w.keys[index].value
                 );
-
-            return q;
         }
     }
 	

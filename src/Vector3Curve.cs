@@ -31,13 +31,11 @@ public class Vector3Curve
     {
         get
         {
-            Vector3 s = new Vector3(
+            return new Vector3(
                 this.x.keys[index].value,
                 this.y.keys[index].value,
                 this.z.keys[index].value
                 );
-
-            return s;
         }
     }
 	
