@@ -37,12 +37,12 @@ public class NetPacketQueue
 		return result;
 	}
 
-	public NetPacket Dequeue(uint channal)
+	public NetPacket Dequeue(uint channel)
 	{
 		NetPacket netPacket = null;
 		lock (this.syncRoot)
 		{
-			netPacket = this.packets.Find((NetPacket candidate) => candidate.channel == channal);
+			netPacket = this.packets.Find((NetPacket candidate) => candidate.channel == channel);
 			if (netPacket != null)
 			{
 				this.packets.Remove(netPacket);
@@ -51,12 +51,12 @@ public class NetPacketQueue
 		return netPacket;
 	}
 
-	public NetPacket Dequeue(uint channal, uint msgid)
+	public NetPacket Dequeue(uint channel, uint msgId)
 	{
 		NetPacket netPacket = null;
 		lock (this.syncRoot)
 		{
-			netPacket = this.packets.Find((NetPacket candidate) => candidate.channel == channal && candidate.msgId == msgid);
+			netPacket = this.packets.Find((NetPacket candidate) => candidate.channel == channel && candidate.msgId == msgId);
 			if (netPacket != null)
 			{
 				this.packets.Remove(netPacket);
@@ -65,7 +65,7 @@ public class NetPacketQueue
 		return netPacket;
 	}
 
-	public NetPacket Dequeue(uint channal, uint[] msgids)
+	public NetPacket Dequeue(uint channel, uint[] msgIds)
 	{
 		NetPacket result = null;
 		lock (this.syncRoot)
@@ -73,11 +73,11 @@ public class NetPacketQueue
 			for (int i = 0; i < this.packets.Count; i++)
 			{
 				NetPacket netPacket = this.packets[i];
-				if (netPacket.channel == channal)
+				if (netPacket.channel == channel)
 				{
-					for (int j = 0; j < msgids.Length; j++)
+					for (int j = 0; j < msgIds.Length; j++)
 					{
-						if (msgids[j] == netPacket.msgId)
+						if (msgIds[j] == netPacket.msgId)
 						{
 							result = netPacket;
 							break;

@@ -12,7 +12,7 @@ namespace Streetball {
     bool IsReady();
 
     float ModelScale();
-    void OnAnimationEnd(string stateName_);
+    void OnAnimationEnd(string stateName);
 
     void OnAnimationEvent(string eventName);
     void OnCollision(IPlayerController ctrl);

@@ -54,7 +54,7 @@ namespace Streetball
 
     public Event FindEvent(string name)
     {
-      Event evt = events.Find(event_0 => event_0.name.Equals(name));
+      Event evt = events.Find(candidate => candidate.name.Equals(name));
       if (evt != null)
       {
         evt.anim = this;
@@ -64,7 +64,7 @@ namespace Streetball
 
     public Event FindEventLast(string name)
     {
-      Event evt = events.FindLast(event_0 => event_0.name.Equals(name));
+      Event evt = events.FindLast(candidate => candidate.name.Equals(name));
       if (evt != null)
       {
         evt.anim = this;

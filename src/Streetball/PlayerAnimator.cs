@@ -81,7 +81,7 @@ namespace Streetball {
       Vector3 direction = transform.InverseTransformDirection(speed);
 
       var norSpeed = Vector3.ProjectOnPlane(direction, Vector3.up);
-      var norTurnRate = location.turnSpeed / (location.animTurnSpeed);
+      var norTurnRate = location.turnSpeed / location.animTurnSpeed;
       animator.SetFloat("moveForward", norSpeed.z);
       animator.SetFloat("moveRight", norSpeed.x);
       animator.SetFloat("turn", norTurnRate);

@@ -65,8 +65,8 @@ namespace Streetball {
       return location;
     }
 
-    public void OnAnimationEnd(string stateName_) {
-      Debug.Log("player " + channel + ": animation " + stateName_ + " ended");
+    public void OnAnimationEnd(string stateName) {
+      Debug.Log("player " + channel + ": animation " + stateName + " ended");
     }
 
     public void OnAnimationEvent(string eventName) {

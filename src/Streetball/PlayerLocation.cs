@@ -34,7 +34,7 @@ namespace Streetball {
     bool isPickingup;
 
     PlayerAnimation animation_;
-    PlayerAnimation.Event animatEvent;
+    PlayerAnimation.Event fireEvent;
 
     float animationTime;
 
@@ -63,16 +63,16 @@ namespace Streetball {
       }
       float t = time - animationTime;
       Vector3 pos = animation_.GetRootPosition(t);
-      Vector3 moveings = player.StateVelocity() * t;//移动的偏差
+      Vector3 movement = player.StateVelocity() * t;//移动的偏差
 
       Vector3 transition = pos;
       Vector3 scale = player.StateRootScale();
       transition.x *= scale.x;
       transition.y *= scale.y;
       transition.z *= scale.z;
-      if(animatEvent!=null)
+      if(fireEvent!=null)
       {
-        if (t > animatEvent.Time)
+        if (t > fireEvent.Time)
         {
           transition = pos + errorPos;
           transition.y *= scale.y;
@@ -87,7 +87,7 @@ namespace Streetball {
 
 
       Vector3 startPoint = VectorEx.LocalToWorldPoint(player.StatePosition(), player.StateYaw(), transition);
-      return match.MakeSureInside(startPoint + moveings, isWaitForToStop, isPickingup);
+      return match.MakeSureInside(startPoint + movement, isWaitForToStop, isPickingup);
     }
 
     void FixedDeltaUpdateLocation() {
@@ -100,9 +100,9 @@ namespace Streetball {
       }
       position = pos;
       if (player.IsAgent()) {
-        var pos2 = VectorEx.TrackDamp(startPos, player.StatePosition(), position.YZero(), smoothTimeA, ref smoothTimer);
-        pos2.y = position.y;
-        transform.position = pos2;
+        var smoothed = VectorEx.TrackDamp(startPos, player.StatePosition(), position.YZero(), smoothTimeA, ref smoothTimer);
+        smoothed.y = position.y;
+        transform.position = smoothed;
       }
       else {
         transform.position = position;
@@ -124,9 +124,9 @@ namespace Streetball {
       position += move;
       position = match.MakeSureInside(position);
       if (player.IsAgent()) {
-        var pos2 = VectorEx.TrackDamp(startPos, player.StatePosition(), position.YZero(), smoothTimeV, ref smoothTimer, ref velocity);
-        pos2.y = position.y;
-        transform.position = pos2;
+        var smoothed = VectorEx.TrackDamp(startPos, player.StatePosition(), position.YZero(), smoothTimeV, ref smoothTimer, ref velocity);
+        smoothed.y = position.y;
+        transform.position = smoothed;
 
         float dir = player.StateYaw();
         if (turnByFollow && velocity.magnitude > 1) {
@@ -205,15 +205,15 @@ namespace Streetball {
       smoothTimer = 0;
 
       if (animation_ == null) {
-        this.animatEvent = null;
+        this.fireEvent = null;
       } else {
         animation_.speed = player.StateSpeed();
-        this.animatEvent = animation_.FindEvent(PlayerAnimation.FIRE);
+        this.fireEvent = animation_.FindEvent(PlayerAnimation.FIRE);
 
-        float motiomTotalTime = animatEvent != null ? animatEvent.Time * 0.9f : animation_.length * 0.9f;
+        float motionTotalTime = fireEvent != null ? fireEvent.Time * 0.9f : animation_.length * 0.9f;
         Vector3 dir = VectorEx.FromYaw(player.StateYaw());
         float changeAngle = Vector3.Angle(transform.forward, dir);
-        this.animTurnSpeed = Mathf.Max(changeAngle / motiomTotalTime, turn_speed);
+        this.animTurnSpeed = Mathf.Max(changeAngle / motionTotalTime, turn_speed);
       }
     }
 

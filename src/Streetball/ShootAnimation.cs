@@ -38,10 +38,10 @@ namespace Streetball {
     }
 
     #region public methods
-    public void AddEvent(float time_, string name_) {
+    public void AddEvent(float time, string name) {
       events.Add(new Event {
-        name = name_,
-        time = time_
+        name = name,
+        time = time
       });
     }
 
@@ -51,13 +51,11 @@ namespace Streetball {
     }
 
     public Event FindEvent(string name) {
-      Event evt = events.Find(event_0 => event_0.name.Equals(name));
-      return evt;
+      return events.Find(candidate => candidate.name.Equals(name));
     }
 
     public Event FindEventLast(string name) {
-      Event evt = events.FindLast(event_0 => event_0.name.Equals(name));
-      return evt;
+      return events.FindLast(candidate => candidate.name.Equals(name));
     }
 
     public float GetEndTime() {
@@ -110,24 +108,24 @@ namespace Streetball {
       var t = Mathf.InverseLerp(0, hoopTime, time);
       var startPos = GetStartPosition(mirror);
       var error = curPos - startPos;
-      var error2 = Vector3.Lerp(error, Vector3.zero, t);
-      return position + error2;
+      var fadedError = Vector3.Lerp(error, Vector3.zero, t);
+      return position + fadedError;
     }
 
     public Event GetReboundEvent() {
       Event evt = FindEvent(REBOUND);
       if (evt == null) {
-        Event evt2 = FindEventLast(HIT_HOOP);
-        float time = evt2 == null ? 0 : evt2.time;
+        Event hitHoop = FindEventLast(HIT_HOOP);
+        float time = hitHoop == null ? 0 : hitHoop.time;
         for (int i = 1; i < position.KeyCount; i++) {
-          float time2 = position.GetKeyTime(i - 1);
-          if (time2 >= time) {
+          float keyTime = position.GetKeyTime(i - 1);
+          if (keyTime >= time) {
             Vector3 value = position[i - 1];
             if (value.y >= 3.05f) {
               if (position[i].y < 3.05f) {
                 evt = new Event {
                   name = REBOUND,
-                  time = time2
+                  time = keyTime
                 };
                 events.Add(evt);
                 Debug.Log("add rebound event.");
